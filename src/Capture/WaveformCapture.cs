@@ -5,7 +5,6 @@ using BravaVex.MusicCycleDetection;
 using CSCore.CoreAudioAPI;
 using CSCore.SoundIn;
 using CSCore;
-using CSCore.Streams;
 using System.Collections.Concurrent;
 using System.Linq;
 using System.Collections.Generic;

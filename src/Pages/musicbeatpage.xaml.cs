@@ -1,5 +1,3 @@
-using BravaVex.Effects;
-using BravaVex.Libraries;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -3,7 +3,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
-using static MaterialDesignThemes.Wpf.Theme;
 
 namespace BravaVex.Windows
 {
