@@ -175,14 +175,14 @@ namespace BravaVex.Capture
                 // 큐에 쌓기
                 if (bitRate == 32)
                 {
-                    if (byteWaveform.Length < byteCount + offset - sizeof(float) * 2)
+                    if (byteWaveform.Length < byteCount + offset)
                         return;
 
                     int prev_queueSize = sampleQueue.Count();
 
                     // Each step reads one 8-byte stereo frame as two floats, first channel then
                     // second.
-                    for (int i = offset; i < byteCount + offset - sizeof(float) * 2; i += sizeof(float) * 2)
+                    for (int i = offset; i <= byteCount + offset - sizeof(float) * 2; i += sizeof(float) * 2)
                     {
                         sampleQueue.Enqueue(BitConverter.ToSingle(byteWaveform, i));
                         sampleQueue.Enqueue(BitConverter.ToSingle(byteWaveform, i + sizeof(float)));
@@ -192,12 +192,12 @@ namespace BravaVex.Capture
                 }
                 else if (bitRate == 16)
                 {
-                    if (byteWaveform.Length < byteCount + offset - sizeof(short) * 2)
+                    if (byteWaveform.Length < byteCount + offset)
                         return;
 
                     int prev_queueSize = sampleQueue.Count();
                     // A 16-bit stereo frame is 4 bytes and becomes two floats.
-                    for (int i = offset; i < byteCount + offset - sizeof(short) * 2; i += sizeof(short) * 2)
+                    for (int i = offset; i <= byteCount + offset - sizeof(short) * 2; i += sizeof(short) * 2)
                     {
                         sampleQueue.Enqueue(To16BitFloat(byteWaveform[i], byteWaveform[i + 1]));
                         sampleQueue.Enqueue(To16BitFloat(byteWaveform[i + 2], byteWaveform[i + 3]));
@@ -214,7 +214,7 @@ namespace BravaVex.Capture
                     int excess = sampleQueue.Count - maximumQueueSize;
                     for (int i = 0; i < excess; i++)
                     {
-                        sampleQueue.TryDequeue(out result);
+                        sampleQueue.TryDequeue(out _);
                     }
                 }
             }
@@ -401,7 +401,7 @@ namespace BravaVex.Capture
         public string ToReadableByteArray(byte[] bytes, int offset, int byteCount)
         {
             string readableString = "";
-            for (int i = offset; i < offset + byteCount - sizeof(float) * 2; i++)
+            for (int i = offset; i < offset + byteCount; i++)
             {
                 if(i%8<4)
                     readableString += bytes[i].ToString() + "\n";

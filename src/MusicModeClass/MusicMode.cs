@@ -296,7 +296,7 @@ namespace BravaVex.MusicModeClass
             {
                 int detected_beat_cycle_new = (int)((detected_beat_cycle) + 0.5f);
 
-                for (int i = (sig_delay - 3 + detected_beat_cycle_new); i < (sig_delay + 3 + detected_beat_cycle_new); i++)
+                for (int i = (sig_delay - 3 + detected_beat_cycle_new); i <= (sig_delay + 3 + detected_beat_cycle_new); i++)
                 {
                     if (i >= 0 && i < 73)
                     {
@@ -415,6 +415,8 @@ namespace BravaVex.MusicModeClass
                 int catch_16 = (int)Math.Round(catch_32);
 
                 float judgeCheckWin = (catch_32 - catch_16);
+                // A position that rounds to 32 is slot 0 of the next stretched cycle.
+                catch_16 %= 32;
                 
                 if (rhythm_change_in_4 == 1)
                 {

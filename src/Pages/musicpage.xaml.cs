@@ -63,11 +63,11 @@ namespace BravaVex.Pages
                 musicModeGrid.Children.Clear();
                 musicModeGrid.Children.Add(musicBeatPage);
 
-                // The animation grows the bar from 0 to its full width. The target is read before
-                // the width is reset below, which is why it is 130 both times.
+                // The animation grows the bar from 0 to its full width of 130. The target is not
+                // read from Width, which gives the animated width while an animation runs.
                 DoubleAnimation daVariable = new DoubleAnimation();
                 daVariable.From = 0;
-                daVariable.To = musicModeBar.Width;
+                daVariable.To = 130;
                 daVariable.Duration = new Duration(TimeSpan.FromMilliseconds(200));
                 // A right margin of 150 moves the centred bar left under the Beat button. A left
                 // margin of 150 in the rhythm handler moves it right.
@@ -87,7 +87,7 @@ namespace BravaVex.Pages
 
                 DoubleAnimation daVariable = new DoubleAnimation();
                 daVariable.From = 0;
-                daVariable.To = musicModeBar.Width;
+                daVariable.To = 130;
                 daVariable.Duration = new Duration(TimeSpan.FromMilliseconds(200));
                 // This moves the bar under the Rhythm button, mirroring the (0,0,150,0) margin
                 // used for Beat.
