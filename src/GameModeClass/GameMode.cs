@@ -562,13 +562,11 @@ namespace BravaVex.GameModeClass
 
             byte pwOn = onTime;
 
-            byte mainON_L = (byte)onTime;
-            byte mainON_R = (byte)onTime;
-            byte subON = (byte)onTime;
+            byte subON = onTime;
 
 
             // Duty is 100 * power * scale, truncated to a byte; full power at scale 0.72 gives 72.
-            byte mainDuty_level = (byte)(100 * mainRPower * lowfBeatPowerScale);
+            byte mainDuty_R = (byte)(100 * mainRPower * lowfBeatPowerScale);
             byte mainDuty_L = (byte)(100 * mainLPower * lowfBeatPowerScale);
 
             // No factor of 100 here; the user's subPower setting sets the range.
@@ -577,32 +575,32 @@ namespace BravaVex.GameModeClass
 
             byte pwOff = 54;
 
-            byte mainOFF_L = (byte)54;
+            byte mainOFF_L = 54;
 
-            byte subOFF_R = (byte)54;
+            byte subOFF_R = 54;
 
             byte[] beatCommand = new byte[16]
             {
                         0x02,                   // low
                         0x00,                   // low
-                        (byte)subON,
-                        (byte)subDuty,
-                        (byte)subOFF_R,
-                        (byte)subON,
-                        (byte)mainDuty_L,
-                        (byte)mainOFF_L,
-                        (byte)pwOn,
-                        (byte)mainDuty_level,
-                        (byte)pwOff,
-                        (byte)subON,
-                        (byte)mainDuty_L,
-                        (byte)mainOFF_L,
+                        subON,
+                        subDuty,
+                        subOFF_R,
+                        subON,
+                        mainDuty_L,
+                        mainOFF_L,
+                        pwOn,
+                        mainDuty_R,
+                        pwOff,
+                        subON,
+                        mainDuty_L,
+                        mainOFF_L,
                         0x00,
                         0x03                    // high
             };
 
             // If every duty is 25 or less, nothing is sent this tick.
-            if (mainDuty_level > 25 || mainDuty_L > 25 || subDuty > 25)
+            if (mainDuty_R > 25 || mainDuty_L > 25 || subDuty > 25)
             {
                 for (int index = 0; index < ble.devices.Count; index++)
                 {

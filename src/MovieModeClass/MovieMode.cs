@@ -446,7 +446,7 @@ namespace BravaVex.MovieModeClass
 
                 // The record from before this tick. The clamp below may lower the new record, but
                 // never under this value.
-                float highestP00 = highfPeakHighestRecord;
+                float highfPeakHighestRecord_pre = highfPeakHighestRecord;
                 if (highfMovingPeak > highfPeakHighestRecord)
                 {
                     highfPeakHighestRecord = highfMovingPeak;
@@ -457,9 +457,9 @@ namespace BravaVex.MovieModeClass
                     {
                         highfPeakHighestRecord = lowfPeakHighestRecord * 0.35f;
 
-                        if (highfPeakHighestRecord < highestP00)
+                        if (highfPeakHighestRecord < highfPeakHighestRecord_pre)
                         {
-                            highfPeakHighestRecord = highestP00;
+                            highfPeakHighestRecord = highfPeakHighestRecord_pre;
                         }
                         // The moving peak is pulled down to the clamped record as well.
                         highfMovingPeak = highfPeakHighestRecord;
@@ -626,13 +626,11 @@ namespace BravaVex.MovieModeClass
 
             byte pwOn = onTime;
 
-            byte mainON_L = (byte)onTime;
-            byte mainON_R = (byte)onTime;
-            byte subON = (byte)onTime;
+            byte subON = onTime;
 
 
             // Duty is 100 * power * scale, truncated to a byte; full power at scale 0.72 gives 72.
-            byte mainDuty_level = (byte)(100 * mainRPower * lowfBeatPowerScale);
+            byte mainDuty_R = (byte)(100 * mainRPower * lowfBeatPowerScale);
             byte mainDuty_L = (byte)(100 * mainLPower * lowfBeatPowerScale);
 
             // Unlike the main duties, this has no factor of 100; the user's subPower setting sets
@@ -642,34 +640,34 @@ namespace BravaVex.MovieModeClass
 
             byte pwOff = 54;
 
-            byte mainOFF_L = (byte)54;
+            byte mainOFF_L = 54;
 
-            byte subOFF_R = (byte)54;
+            byte subOFF_R = 54;
 
             byte[] beatCommand = new byte[16]
             {
                         0x02,                   // low
                         0x00,                   // low
-                        (byte)subON,
-                        (byte)subDuty,
-                        (byte)subOFF_R,
-                        (byte)subON,
-                        (byte)mainDuty_L,
-                        (byte)mainOFF_L,
-                        (byte)pwOn,
-                        (byte)mainDuty_level,
-                        (byte)pwOff,
-                        (byte)subON,
-                        (byte)mainDuty_L,
-                        (byte)mainOFF_L,
+                        subON,
+                        subDuty,
+                        subOFF_R,
+                        subON,
+                        mainDuty_L,
+                        mainOFF_L,
+                        pwOn,
+                        mainDuty_R,
+                        pwOff,
+                        subON,
+                        mainDuty_L,
+                        mainOFF_L,
                         0x00,
                         0x03                    // high
             };
 
             // If every duty is 25 or less, nothing is sent this tick.
-            if (mainDuty_level > 25 || mainDuty_L > 25 || subDuty > 25)
+            if (mainDuty_R > 25 || mainDuty_L > 25 || subDuty > 25)
             {
-                Console.WriteLine(string.Format(" S_duty:{0}  L_duty:{1}  R_duty:{2} ", (int)subDuty, (int)mainDuty_L, (int)mainDuty_level));
+                Console.WriteLine(string.Format(" S_duty:{0}  L_duty:{1}  R_duty:{2} ", subDuty, mainDuty_L, mainDuty_R));
                 for (int index = 0; index < ble.devices.Count; index++)
                 {
                     ble.sendBytes(beatCommand, ble.devices[index]);
