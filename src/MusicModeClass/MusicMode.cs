@@ -72,8 +72,8 @@ namespace BravaVex.MusicModeClass
         /// </summary>
         public void initMusicMode()
         {
-            lowFrequencyCycleDetection = new BravaVex.MusicCycleDetection.CycleDetection(1);
-            highFrequencyCycleDetection = new BravaVex.MusicCycleDetection.CycleDetection(2);
+            lowFrequencyCycleDetection = new CycleDetection(1);
+            highFrequencyCycleDetection = new CycleDetection(2);
 
             // Default Music for no sync - At Least one beat sent for every 2-sec
             main_beat_output_position = new uint[numberOfRhythm] { 0, 2147516416u, 2147483776u, 2148040712u, 2147485704u, 2147516928u, 2147518472u, 2147516544u, 2181070976u, 2147615232u, 2148040712u };
@@ -135,17 +135,17 @@ namespace BravaVex.MusicModeClass
             // run every frame.
             if (cycleDetectionSwitch == 1)
             {
-                bool Output = highFrequencyCycleDetection.runCycleDetection(false);
-                bool OutputLow = lowFrequencyCycleDetection.runCycleDetection(false);
+                highFrequencyCycleDetection.runCycleDetection(false);
+                lowFrequencyCycleDetection.runCycleDetection(false);
             }
             else if (cycleDetectionSwitch == 2)
             {
-                bool Output = lowFrequencyCycleDetection.runCycleDetection(false);                  // Completely Separate
-                bool OutputLow = highFrequencyCycleDetection.runCycleDetection(false);                  // Completely Separate
+                lowFrequencyCycleDetection.runCycleDetection(false);                  // Completely Separate
+                highFrequencyCycleDetection.runCycleDetection(false);                  // Completely Separate
             }
             else
             {
-                bool Output = lowFrequencyCycleDetection.runCycleDetection(false);
+                lowFrequencyCycleDetection.runCycleDetection(false);
             }
 
 
@@ -192,7 +192,7 @@ namespace BravaVex.MusicModeClass
                 // Toggles between 1 and 2: 1 becomes 2 and 2 becomes 1. This happens when the
                 // primary detector is within one error of its threshold and the other one is
                 // locked with fewer errors.
-                cycleDetectionSwitch = ((cycleDetectionSwitch - 1 + 1) % 2) + 1;
+                cycleDetectionSwitch = (cycleDetectionSwitch % 2) + 1;
                 Console.WriteLine(" **** Cycle Detection Module Changed *************************** \n ");
             }
 
@@ -411,31 +411,31 @@ namespace BravaVex.MusicModeClass
                 // detected_beat_cycle_mod slots. With detected_beat_cycle_mod 80, a frame moves
                 // 0.4 slot and counts as on a slot when within 0.2 of it.
                 float beatCheckWin = (16.0f / detected_beat_cycle_mod);
-                float catch_32 = 32 * cycle_cnt_mod / detected_beat_cycle_mod;
-                int catch_16 = (int)Math.Round(catch_32);
+                float beat_slot_position = 32 * cycle_cnt_mod / detected_beat_cycle_mod;
+                int beat_slot = (int)Math.Round(beat_slot_position);
 
-                float judgeCheckWin = (catch_32 - catch_16);
+                float judgeCheckWin = (beat_slot_position - beat_slot);
                 // A position that rounds to 32 is slot 0 of the next stretched cycle.
-                catch_16 %= 32;
+                beat_slot %= 32;
                 
                 if (rhythm_change_in_4 == 1)
                 {
                     // On the frame where the stretched cycle wraps, a frame that has not landed
                     // inside slot 0's window is pulled onto slot 0, so rounding cannot skip the
                     // downbeat.
-                    if (catch_16 > 0 || (catch_16 == 0 && judgeCheckWin >= beatCheckWin))
+                    if (beat_slot > 0 || (beat_slot == 0 && judgeCheckWin >= beatCheckWin))
                     {
                         judgeCheckWin = 0;
-                        catch_16 = 0;
+                        beat_slot = 0;
                     }
                 }
                 
                 if (rhythm_change_in_4 == 1)
                 {
-                    if (catch_16 > 16 || (catch_16 == 16 && judgeCheckWin >= beatCheckWin))
+                    if (beat_slot > 16 || (beat_slot == 16 && judgeCheckWin >= beatCheckWin))
                     {
                         judgeCheckWin = 0;
-                        catch_16 = 0;
+                        beat_slot = 0;
                     }
                 }
 
@@ -448,16 +448,15 @@ namespace BravaVex.MusicModeClass
                     double_beat_check = 1;
 
                     // Each pattern is a 32-slot word read from the most significant bit down, so
-                    // slot catch_16 is bit 31 - catch_16. Slot 0 is the top bit and slot 16 is bit
-                    // 15.
-                    uint main_on = (main_beat_output_position[MusicRhythmPage.SelectedRhythm] >> (int)(31 - catch_16)) & 1;
-                    uint sub_on = (sub_beat_output_position[MusicRhythmPage.SelectedRhythm] >> (int)(31 - catch_16)) & 1;
+                    // beat_slot is bit 31 - beat_slot. Slot 0 is the top bit and slot 16 is bit 15.
+                    uint main_on = (main_beat_output_position[MusicRhythmPage.SelectedRhythm] >> (31 - beat_slot)) & 1;
+                    uint sub_on = (sub_beat_output_position[MusicRhythmPage.SelectedRhythm] >> (31 - beat_slot)) & 1;
 
                     if (main_on == 1)
                     {
                         // Slots 0 and 16 re-measure signal strength, may redraw the band choice
                         // and play at full scale. Other slots play at 0.8.
-                        if (catch_16 == 0 || catch_16 == 16)
+                        if (beat_slot == 0 || beat_slot == 16)
                         {
                             MeasureBeatPower(delayedCombinedFFTOutData_L);
                             SetRandomBeatMode();
@@ -501,9 +500,9 @@ namespace BravaVex.MusicModeClass
 
         private void getNextRhythmIndex()
         {
-            int minimun_val, Option;
+            int minimum_val, Option;
 
-            minimun_val = 30000;
+            minimum_val = 30000;
 
             // Picks the rhythm with the smallest order number above rhythmModeOrderIndex, where an
             // order number of 0 means not chosen. When rhythms share an order number, only the
@@ -512,16 +511,16 @@ namespace BravaVex.MusicModeClass
             {
                 Option = MusicRhythmPage.RhythmOption[temp] - rhythmModeOrderIndex;
 
-                if (Option > 0 && Option < minimun_val)
+                if (Option > 0 && Option < minimum_val)
                 {
-                    minimun_val = Option;
+                    minimum_val = Option;
                     MusicRhythmPage.SelectedRhythm = temp;
                 }
             }
 
             // Past the last chosen rhythm the order starts again from the beginning. If nothing is
             // chosen at all, SelectedRhythm falls back to 0, the pattern ChangeRhythm builds.
-            if (minimun_val == 30000)       // No More Rhythm in List
+            if (minimum_val == 30000)       // No More Rhythm in List
             {
                 rhythmModeOrderIndex = 0;
 
@@ -529,15 +528,15 @@ namespace BravaVex.MusicModeClass
                 {
                     Option = MusicRhythmPage.RhythmOption[temp] - rhythmModeOrderIndex;
 
-                    if (Option > 0 && Option < minimun_val)
+                    if (Option > 0 && Option < minimum_val)
                     {
-                        minimun_val = Option;
+                        minimum_val = Option;
                         MusicRhythmPage.SelectedRhythm = temp;
                     }
                 }
             }
 
-            if (minimun_val < 30000)
+            if (minimum_val < 30000)
             {
                 rhythmModeOrderIndex = MusicRhythmPage.RhythmOption[MusicRhythmPage.SelectedRhythm];
             }
@@ -731,7 +730,7 @@ namespace BravaVex.MusicModeClass
                 }
 
                 if (bPos == 1)
-                    main_beat_output_position[0] = main_beat_output_position[0] | (0b10000000000000010000000000000000 >> pos);        // MODIFIED
+                    main_beat_output_position[0] = main_beat_output_position[0] | (0b10000000000000010000000000000000 >> pos);
             }
 
             for (pos = 8; pos < 16; pos++)
@@ -746,7 +745,7 @@ namespace BravaVex.MusicModeClass
                 }
 
                 if (bPos == 1)
-                    sub_beat_output_position[0] = sub_beat_output_position[0] | (0b10000000000000010000000000000000 >> pos);        // MODIFIED
+                    sub_beat_output_position[0] = sub_beat_output_position[0] | (0b10000000000000010000000000000000 >> pos);
             }
 
 
@@ -771,9 +770,9 @@ namespace BravaVex.MusicModeClass
             // sub slot 8 is added too.
             if (beatCounter < 3 &&
                 ((main_beat_output_position[0] & 0x01000000) == 0) &&
-                ((sub_beat_output_position[0] & 0x00C00000) == 0))                // MODIFIED
+                ((sub_beat_output_position[0] & 0x00C00000) == 0))
             {
-                sub_beat_output_position[0] = sub_beat_output_position[0] | 0x000000080;                                  // trail1 Fixed
+                sub_beat_output_position[0] = sub_beat_output_position[0] | 0x00000080;                                  // trail1 Fixed
 
                 if (detected_beat_cycle > 120)
                     sub_beat_output_position[0] = sub_beat_output_position[0] | 0x00800000;                               // Original Sub for Low Tempos
