@@ -44,7 +44,7 @@ namespace BravaVex.Capture
         /// 44100 × 0.016 = 705.6 frames; carrying the fraction gives blocks of 705, 706, 705, 706,
         /// 706, which average 705.6 per call.
         /// </summary>
-        float blockSizeDP = 705.599976f;
+        float exactBlockSize = 705.6f;
         private int capture_cnt;
         // 샘플 시간 계산
         int sample_cnt_sum;
@@ -105,14 +105,14 @@ namespace BravaVex.Capture
 
         /// <summary>
         /// Restores the playMode 0 / 44.1 kHz defaults, including the carried fraction in
-        /// blockSizeDP.
+        /// exactBlockSize.
         /// </summary>
         public void initQueue()
         {
             fftSize = 512;
             maximumQueueSize = 1000 * 6;
             blockSize = 512;
-            blockSizeDP = 705.599976f;
+            exactBlockSize = 705.6f;
             sampleQueue.Clear();
         }
 
@@ -168,12 +168,12 @@ namespace BravaVex.Capture
         private void saveWaveform(byte[] byteWaveform, int offset, int byteCount)
         {
             // Bits per sample; formats other than 16 and 32 enqueue nothing.
-            int bitRate = capture.WaveFormat.BitsPerSample;
+            int bitsPerSample = capture.WaveFormat.BitsPerSample;
 
             try
             {
                 // 큐에 쌓기
-                if (bitRate == 32)
+                if (bitsPerSample == 32)
                 {
                     if (byteWaveform.Length < byteCount + offset)
                         return;
@@ -190,7 +190,7 @@ namespace BravaVex.Capture
 
                     sample_cnt_sum += (sampleQueue.Count() - prev_queueSize);
                 }
-                else if (bitRate == 16)
+                else if (bitsPerSample == 16)
                 {
                     if (byteWaveform.Length < byteCount + offset)
                         return;
@@ -273,8 +273,8 @@ namespace BravaVex.Capture
                 }
                 else if (sampleRate == 44100)
                 {
-                    blockSize = (int)blockSizeDP;
-                    blockSizeDP = blockSizeDP - (int)blockSizeDP + 705.599976f;
+                    blockSize = (int)exactBlockSize;
+                    exactBlockSize = exactBlockSize - (int)exactBlockSize + 705.6f;
                 }
                 else
                 {
@@ -355,11 +355,11 @@ namespace BravaVex.Capture
         /// </summary>
         public float[] ConvertByteToFloat(byte[] array, int offset, int byteCount)
         {
-            int bitRate = capture.WaveFormat.BitsPerSample; 
+            int bitsPerSample = capture.WaveFormat.BitsPerSample; 
 
             float[] floatArr = null;
 
-            if (bitRate == 32)
+            if (bitsPerSample == 32)
             {
                 floatArr = new float[byteCount / 4];
                 for (int i = 0; i < floatArr.Length; i++)
@@ -367,7 +367,7 @@ namespace BravaVex.Capture
                     floatArr[i] = BitConverter.ToSingle(array, (i + offset) * 4);
                 }
             }
-            else if (bitRate == 16)
+            else if (bitsPerSample == 16)
             {
                 floatArr = new float[byteCount / 2];
                 for (int i = 0; i < floatArr.Length; i++)
@@ -414,7 +414,7 @@ namespace BravaVex.Capture
         /// </summary>
         private float To16BitFloat(byte b0, byte b1)
         {
-            float floatVal = (float)(BitConverter.ToInt16(new byte[] { b0, b1 }, 0) / 32768.0f);
+            float floatVal = BitConverter.ToInt16(new byte[] { b0, b1 }, 0) / 32768.0f;
             if (floatVal > 1) { floatVal = 1; }
             if (floatVal < -1) { floatVal = -1; }
             return floatVal;
