@@ -71,7 +71,7 @@ namespace BravaVex.Pages
                 daVariable.Duration = new Duration(TimeSpan.FromMilliseconds(200));
                 // A right margin of 150 moves the centred bar left under the Beat button. A left
                 // margin of 150 in the rhythm handler moves it right.
-                musicModeBar.Margin = new Thickness(0, 0, 150, 0); ;
+                musicModeBar.Margin = new Thickness(0, 0, 150, 0);
                 musicModeBar.Width = 130;
                 musicModeBar.BeginAnimation(Grid.WidthProperty, daVariable);
             }

@@ -331,7 +331,7 @@ namespace BravaVex.Settings
                 xdoc.DocumentElement.AppendChild(EleSetting);
 
                 XmlElement latencyNode = xdoc.CreateElement("latency");
-                latencyNode.InnerText = 0.ToString();
+                latencyNode.InnerText = "0";
                 EleSetting.AppendChild(latencyNode);
 
                 using (XmlTextWriter writer = new XmlTextWriter(path, System.Text.Encoding.UTF8))

@@ -9,7 +9,7 @@ namespace BravaVex.Util
 {
     class Util
     {
-        public static bool Log_WavefomrCapture = true;        
+        public static bool Log_WaveformCapture = true;        
         /// <summary>
         /// Returns to the caller as soon as the delay starts; being async void, it cannot be
         /// awaited, so callers are not paused.
