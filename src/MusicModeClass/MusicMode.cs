@@ -448,7 +448,7 @@ namespace BravaVex.MusicModeClass
                     double_beat_check = 1;
 
                     // Each pattern is a 32-slot word read from the most significant bit down, so
-                    // beat_slot is bit 31 - beat_slot. Slot 0 is the top bit and slot 16 is bit 15.
+                    // slot n is bit 31 - n. Slot 0 is the top bit and slot 16 is bit 15.
                     uint main_on = (main_beat_output_position[MusicRhythmPage.SelectedRhythm] >> (31 - beat_slot)) & 1;
                     uint sub_on = (sub_beat_output_position[MusicRhythmPage.SelectedRhythm] >> (31 - beat_slot)) & 1;
 
